@@ -33,8 +33,7 @@ namespace EvilSealMF.Example
         {
             public int Number;
             public EvilSealAI AI;
-            internal SealAct act;
-            internal float actStart = -1f;
+            internal (SealAct, float, int) act = (SealAct.Roam, -1f, 0);
             internal int stage;
             internal string said = "";
             internal bool gone;
@@ -208,10 +207,9 @@ namespace EvilSealMF.Example
                     Console.WriteLine($"seal {seal.Number} despawned");
                     continue;
                 }
-                if (ai.Act != seal.act || ai.ActStart != seal.actStart)
+                if ((ai.Act, ai.ActStart, ai.ActVariant) != seal.act)
                 {
-                    seal.act = ai.Act;
-                    seal.actStart = ai.ActStart;
+                    seal.act = (ai.Act, ai.ActStart, ai.ActVariant);
                     Console.WriteLine($"seal {seal.Number}: {ai.Act} (variant {ai.ActVariant}" +
                         (ai.ActPlayer != null ? $", player {ai.ActPlayer.playerClientId})" : ")"));
                 }
