@@ -58,9 +58,9 @@ public abstract class EnemyAI : NetworkBehaviour
         if (moveTowardsDestination) agent.SetDestination(destination);
     }
 
-    public void StartSearch(Vector3 startOfSearch, AISearchRoutine newSearch = null)
+    public void StartSearch(Vector3 startOfSearch, AISearchRoutine newSearch)
     {
-        currentSearch = newSearch ?? new AISearchRoutine();
+        currentSearch = newSearch;
         currentSearch.startOfSearch = startOfSearch;
         currentSearch.inProgress = true;
         currentSearch.currentTargetNode = null;
@@ -68,7 +68,7 @@ public abstract class EnemyAI : NetworkBehaviour
         ContinueSearch();
     }
 
-    public void StopSearch(AISearchRoutine search, bool clear = true)
+    public void StopSearch(AISearchRoutine search)
     {
         search.inProgress = false;
         search.currentTargetNode = null;
@@ -118,7 +118,7 @@ public abstract class EnemyAI : NetworkBehaviour
         playerScript.isPlayerControlled && !playerScript.isPlayerDead && !(cannotBeInShip && playerScript.isInHangarShipRoom)
         && (overrideInsideFactoryCheck || playerScript.isInsideFactory != isOutside);
 
-    public PlayerControllerB MeetsStandardPlayerCollisionConditions(Collider other, bool inKillAnimation = false, bool overrideIsInsideFactoryCheck = false)
+    public PlayerControllerB MeetsStandardPlayerCollisionConditions(Collider other)
     {
         PlayerControllerB player = other.GetComponent<PlayerControllerB>();
         return player != null && player == GameNetworkManager.Instance.localPlayerController && !player.isPlayerDead && player.isPlayerControlled ? player : null;
@@ -131,7 +131,7 @@ public abstract class EnemyAI : NetworkBehaviour
         if (playHitSFX && enemyType.hitBodySFX != null) creatureSFX.PlayOneShot(enemyType.hitBodySFX);
     }
 
-    public void KillEnemyOnOwnerClient(bool overrideDestroy = false) => KillEnemy(overrideDestroy);
+    public void KillEnemyOnOwnerClient() => KillEnemy();
 
     public virtual void KillEnemy(bool destroy = false)
     {

@@ -18,12 +18,12 @@ namespace Unity.Netcode
     {
         public bool IsSpawned { get; private set; }
 
-        public void Spawn(bool destroyWithScene = false) => IsSpawned = true;
+        public void Spawn() => IsSpawned = true;
 
-        public void Despawn(bool destroy = true)
+        public void Despawn()
         {
             IsSpawned = false;
-            if (destroy) Destroy(gameObject);
+            Destroy(gameObject);
         }
     }
 
