@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BepInEx.Configuration;
 using GameNetcodeStuff;
-using TMPro;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.AI;

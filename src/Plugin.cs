@@ -1,15 +1,11 @@
 using System;
 using System.Reflection;
 using BepInEx;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using EvilSealMF.Configuration;
 using LethalLib.Modules;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.SceneManagement;
-using TMPro;
-using Object = UnityEngine.Object;
 
 namespace EvilSealMF
 {

@@ -190,9 +190,3 @@ namespace UnityEngine.Events
         }
     }
 }
-
-namespace UnityEngine.SceneManagement
-{
-    // Plugin.cs imports this namespace but calls nothing in it; this one scene is never changed.
-    public static class SceneManager { }
-}
