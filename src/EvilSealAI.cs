@@ -166,8 +166,8 @@ namespace EvilSealMF
                 creatureVoice.outputAudioMixerGroup = group;
                 creatureSFX.outputAudioMixerGroup = group;
             }
-            creatureVoice.volume = 0.5f * Cfg.SoundVolume.Value;
-            creatureSFX.volume = 0.5f * Cfg.SoundVolume.Value;
+            creatureVoice.volume = MasterVolume * Cfg.SoundVolume.Value;
+            creatureSFX.volume = MasterVolume * Cfg.SoundVolume.Value;
             if (Plugin.InfoNode != null)
             {
                 scanNode.creatureScanID = Plugin.InfoNode.creatureFileID;
@@ -208,19 +208,19 @@ namespace EvilSealMF
                 case "FlipperL":
                 case "FlipperR":
                 case "TailFlippers":
-                    return 0;
+                    return SealAssets.MatSkin;
                 case "EyeL":
                 case "EyeR":
-                    return 1;
+                    return SealAssets.MatEye;
                 case "Whiskers":
                 case "Highlights":
-                    return 2;
+                    return SealAssets.MatWhite;
                 case "Nose":
-                    return 3;
+                    return SealAssets.MatNose;
                 case "Mouth":
-                    return 5;
+                    return SealAssets.MatMouth;
                 case "Tongue":
-                    return 6;
+                    return SealAssets.MatTongue;
                 default:
                     return -1;
             }
@@ -771,15 +771,15 @@ namespace EvilSealMF
             float roll = UnityEngine.Random.value;
             if (roll < 0.18f)
             {
-                return 100;
+                return TalkSilence;
             }
             if (roll < 0.3f)
             {
-                return 101;
+                return TalkHonk;
             }
             if (roll < 0.4f && hostStage >= 2)
             {
-                return 102;
+                return TalkWeird;
             }
             return (byte)UnityEngine.Random.Range(0, SealAssets.Phrases.Length);
         }
@@ -886,7 +886,7 @@ namespace EvilSealMF
                     continue;
                 }
                 float d = Vector3.Distance(base.transform.position, body.transform.position);
-                if (d >= bestDistance || !NavMesh.SamplePosition(body.transform.position, out var hit, 3f, -1) || !agent.isOnNavMesh || !agent.CalculatePath(hit.position, path) || path.status != NavMeshPathStatus.PathComplete)
+                if (d >= bestDistance || !NavMesh.SamplePosition(body.transform.position, out var hit, 3f, NavMesh.AllAreas) || !agent.isOnNavMesh || !agent.CalculatePath(hit.position, path) || path.status != NavMeshPathStatus.PathComplete)
                 {
                     continue;
                 }
@@ -1219,12 +1219,12 @@ namespace EvilSealMF
                 case SealAct.Talk:
                     switch (variant)
                     {
-                        case 100:
+                        case TalkSilence:
                             break;
-                        case 101:
+                        case TalkHonk:
                             PlayVoice(SealAssets.Clip("honk2"), 0.9f, pitch);
                             break;
-                        case 102:
+                        case TalkWeird:
                             PlayVoice(SealAssets.Clip("weird2"), 0.8f, pitch);
                             break;
                         default:

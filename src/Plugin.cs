@@ -131,7 +131,7 @@ namespace EvilSealMF
 
             GameObject model = new GameObject("Model");
             model.transform.SetParent(prefab.transform, false);
-            model.transform.localScale = Vector3.one * 1.5f;
+            model.transform.localScale = Vector3.one * EvilSealAI.ModelScale;
             model.layer = enemyLayer;
 
             // A part's Parent must be the index of an earlier part, because bones[part.Parent] is
