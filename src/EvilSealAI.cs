@@ -80,7 +80,7 @@ namespace EvilSealMF
 
         public PlayerControllerB ActPlayer { get; private set; }
 
-        public float Madness01 => (float)syncedMadness / 100f;
+        public float Madness01 => syncedMadness / 100f;
 
         /// <summary>
         /// Stage comes from the synced integer, so every peer agrees. The host decides with
@@ -120,7 +120,7 @@ namespace EvilSealMF
             int outdoorSeals = 0;
             foreach (EvilSealAI seal in allSeals)
             {
-                if (!(seal == null))
+                if (seal != null)
                 {
                     if (seal.enemyType == Plugin.OutdoorType)
                     {
@@ -135,8 +135,8 @@ namespace EvilSealMF
             int cap = Cfg.MaxSeals.Value;
             bool wantsIndoor = Cfg.IndoorSpawnWeight.Value > 0;
             bool wantsOutdoor = Cfg.OutdoorSpawnWeight.Value > 0;
-            Plugin.IndoorType.MaxCount = (wantsIndoor ? Mathf.Max(0, cap - outdoorSeals) : 0);
-            Plugin.OutdoorType.MaxCount = (wantsOutdoor ? Mathf.Max(0, cap - indoorSeals) : 0);
+            Plugin.IndoorType.MaxCount = wantsIndoor ? Mathf.Max(0, cap - outdoorSeals) : 0;
+            Plugin.OutdoorType.MaxCount = wantsOutdoor ? Mathf.Max(0, cap - indoorSeals) : 0;
         }
 
         public override void Start()
@@ -146,8 +146,7 @@ namespace EvilSealMF
             allSeals.Add(this);
             RefreshSpawnCaps();
             PickNavigationNodes();
-            MeshRenderer[] renderers = GetComponentsInChildren<MeshRenderer>(includeInactive: true);
-            foreach (MeshRenderer renderer in renderers)
+            foreach (MeshRenderer renderer in GetComponentsInChildren<MeshRenderer>(includeInactive: true))
             {
                 int material = MaterialFor(renderer.gameObject.name);
                 if (material >= 0)
@@ -176,10 +175,10 @@ namespace EvilSealMF
             SetupTrigger(talkTrigger, isPet: false);
             if (Cfg.ShowSpeechText.Value)
             {
-                speech = SealSpeech.TryCreate(base.transform);
+                speech = SealSpeech.TryCreate(transform);
             }
             ActStart = Time.time;
-            if (base.IsServer)
+            if (IsServer)
             {
                 madness = Mathf.Clamp(Cfg.StartingMadness.Value, 0f, 100f);
                 hostStage = StageOf(madness);
@@ -251,7 +250,7 @@ namespace EvilSealMF
                 outdoor = nearestOutside < nearestInside;
             }
             isOutside = outdoor;
-            GameObject[] chosen = (outdoor ? outside : inside);
+            GameObject[] chosen = outdoor ? outside : inside;
             if (chosen != null && chosen.Length != 0)
             {
                 allAINodes = chosen;
@@ -271,9 +270,9 @@ namespace EvilSealMF
             }
             foreach (GameObject node in nodes)
             {
-                if (!(node == null))
+                if (node != null)
                 {
-                    float distance = (node.transform.position - base.transform.position).sqrMagnitude;
+                    float distance = (node.transform.position - transform.position).sqrMagnitude;
                     if (distance < best)
                     {
                         best = distance;
@@ -289,8 +288,7 @@ namespace EvilSealMF
             // one. All later seals reuse it.
             if (handIcon == null)
             {
-                InteractTrigger[] existing = UnityEngine.Object.FindObjectsOfType<InteractTrigger>();
-                foreach (InteractTrigger trigger in existing)
+                foreach (InteractTrigger trigger in UnityEngine.Object.FindObjectsOfType<InteractTrigger>())
                 {
                     if (trigger != null && trigger.hoverIcon != null)
                     {
@@ -358,8 +356,8 @@ namespace EvilSealMF
             if (stage != shownStage)
             {
                 shownStage = stage;
-                petTrigger.hoverTip = ((stage >= 4) ? "DO NOT pet the seal : [LMB]" : "Pet the seal : [LMB]");
-                talkTrigger.hoverTip = ((stage >= 4) ? "Beg for mercy : [LMB]" : "Talk to the MF : [LMB]");
+                petTrigger.hoverTip = stage >= 4 ? "DO NOT pet the seal : [LMB]" : "Pet the seal : [LMB]";
+                talkTrigger.hoverTip = stage >= 4 ? "Beg for mercy : [LMB]" : "Talk to the MF : [LMB]";
             }
             if (Act == SealAct.Chase && Stage >= 4 && Time.time >= nextEvilVoice)
             {
@@ -367,7 +365,7 @@ namespace EvilSealMF
             }
             // DoAIInterval returns early while stunned, so the speed is held at zero here every
             // frame.
-            if (base.IsServer && stunNormalizedTimer > 0f)
+            if (IsServer && stunNormalizedTimer > 0f)
             {
                 agent.speed = 0f;
             }
@@ -375,7 +373,7 @@ namespace EvilSealMF
 
         private void LateUpdate()
         {
-            if (base.IsServer)
+            if (IsServer)
             {
                 DespawnIfRoundOver();
             }
@@ -389,7 +387,7 @@ namespace EvilSealMF
         public override void DoAIInterval()
         {
             base.DoAIInterval();
-            if (!base.IsServer || isEnemyDead || StartOfRound.Instance == null || StartOfRound.Instance.allPlayersDead)
+            if (!IsServer || isEnemyDead || StartOfRound.Instance == null || StartOfRound.Instance.allPlayersDead)
             {
                 return;
             }
@@ -507,7 +505,7 @@ namespace EvilSealMF
                             corpse = null;
                             BackToRoam();
                         }
-                        else if (Vector3.Distance(base.transform.position, corpse.transform.position) < 2.4f)
+                        else if (Vector3.Distance(transform.position, corpse.transform.position) < 2.4f)
                         {
                             SetAct(SealAct.Sniff, 1.8f);
                         }
@@ -685,12 +683,12 @@ namespace EvilSealMF
             // Roam is the fallback if float rounding leaves pick just above zero after the last
             // option.
             SealAct chosen = SealAct.Roam;
-            foreach (KeyValuePair<SealAct, float> option2 in options)
+            foreach (KeyValuePair<SealAct, float> option in options)
             {
-                pick -= option2.Value;
+                pick -= option.Value;
                 if (pick <= 0f)
                 {
-                    chosen = option2.Key;
+                    chosen = option.Key;
                     break;
                 }
             }
@@ -786,7 +784,7 @@ namespace EvilSealMF
 
         private float Dist(PlayerControllerB p)
         {
-            return Vector3.Distance(base.transform.position, p.transform.position);
+            return Vector3.Distance(transform.position, p.transform.position);
         }
 
         private bool Targetable(PlayerControllerB p)
@@ -801,7 +799,7 @@ namespace EvilSealMF
             {
                 // The point is raised 0.5 m so a seal standing on the ship floor still counts as
                 // inside.
-                return round.shipBounds.bounds.Contains(base.transform.position + Vector3.up * 0.5f);
+                return round.shipBounds.bounds.Contains(transform.position + Vector3.up * 0.5f);
             }
             return false;
         }
@@ -833,13 +831,13 @@ namespace EvilSealMF
             }
             // A network-spawned seal must be despawned through Netcode so clients lose it too.
             // Otherwise only the local object is destroyed.
-            if (base.NetworkObject != null && base.NetworkObject.IsSpawned)
+            if (NetworkObject != null && NetworkObject.IsSpawned)
             {
-                base.NetworkObject.Despawn();
+                NetworkObject.Despawn();
             }
             else
             {
-                UnityEngine.Object.Destroy(base.gameObject);
+                UnityEngine.Object.Destroy(gameObject);
             }
             return true;
         }
@@ -851,8 +849,7 @@ namespace EvilSealMF
         {
             PlayerControllerB best = null;
             float bestDistance = range;
-            PlayerControllerB[] players = StartOfRound.Instance.allPlayerScripts;
-            foreach (PlayerControllerB player in players)
+            foreach (PlayerControllerB player in StartOfRound.Instance.allPlayerScripts)
             {
                 if (Targetable(player))
                 {
@@ -877,15 +874,14 @@ namespace EvilSealMF
             DeadBodyInfo best = null;
             float bestDistance = range;
             NavMeshPath path = new NavMeshPath();
-            PlayerControllerB[] players = StartOfRound.Instance.allPlayerScripts;
-            foreach (PlayerControllerB player in players)
+            foreach (PlayerControllerB player in StartOfRound.Instance.allPlayerScripts)
             {
                 DeadBodyInfo body = player.deadBody;
                 if (body == null || body.deactivated || !body.gameObject.activeInHierarchy || tastedBodies.Contains(body.GetInstanceID()))
                 {
                     continue;
                 }
-                float d = Vector3.Distance(base.transform.position, body.transform.position);
+                float d = Vector3.Distance(transform.position, body.transform.position);
                 if (d >= bestDistance || !NavMesh.SamplePosition(body.transform.position, out var hit, 3f, NavMesh.AllAreas) || !agent.isOnNavMesh || !agent.CalculatePath(hit.position, path) || path.status != NavMeshPathStatus.PathComplete)
                 {
                     continue;
@@ -911,7 +907,7 @@ namespace EvilSealMF
             }
             // Follow stops 2.6 m short of the player. Every other act must reset this to 0 or it
             // would carry over.
-            agent.stoppingDistance = ((act == SealAct.Follow) ? 2.6f : 0f);
+            agent.stoppingDistance = act == SealAct.Follow ? 2.6f : 0f;
             if (!agency)
             {
                 movingTowardsTargetPlayer = false;
@@ -919,7 +915,7 @@ namespace EvilSealMF
                 targetPlayer = null;
                 // Pinning the destination to the current position stops the base movement from
                 // pulling the seal while it performs.
-                destination = base.transform.position;
+                destination = transform.position;
                 if (agent.isOnNavMesh)
                 {
                     agent.ResetPath();
@@ -928,11 +924,11 @@ namespace EvilSealMF
                 agent.speed = 0f;
                 if (player != null)
                 {
-                    Vector3 toPlayer = player.transform.position - base.transform.position;
+                    Vector3 toPlayer = player.transform.position - transform.position;
                     toPlayer.y = 0f;
                     if (toPlayer.sqrMagnitude > 0.01f)
                     {
-                        base.transform.rotation = Quaternion.LookRotation(toPlayer);
+                        transform.rotation = Quaternion.LookRotation(toPlayer);
                     }
                 }
             }
@@ -942,7 +938,7 @@ namespace EvilSealMF
                 targetPlayer = null;
                 if (currentSearch == null || !currentSearch.inProgress)
                 {
-                    StartSearch(base.transform.position, roamSearch);
+                    StartSearch(transform.position, roamSearch);
                 }
             }
             else if (act == SealAct.GoToCorpse)
@@ -962,7 +958,7 @@ namespace EvilSealMF
             ApplyAct(act, duration, player, variant, pitch);
             // A player id of -1 means no player. The variant goes out as a byte, so only values
             // 0..255 survive. That covers stages, phrase indices and the 100..102 talk codes.
-            SetActClientRpc((byte)act, duration, (player != null) ? ((int)player.playerClientId) : (-1), (byte)variant, pitch);
+            SetActClientRpc((byte)act, duration, player != null ? (int)player.playerClientId : -1, (byte)variant, pitch);
         }
 
         [ClientRpc]
@@ -1008,8 +1004,8 @@ namespace EvilSealMF
             {
                 return;
             }
-            string[] names = new string[6] { "squeak1", "squeak2", "squeak3", "honk1", "weird1", "weird2" };
-            PlayVoice(SealAssets.Clip(names[Mathf.Min((int)sound, names.Length - 1)]), 0.7f, pitch);
+            string[] names = { "squeak1", "squeak2", "squeak3", "honk1", "weird1", "weird2" };
+            PlayVoice(SealAssets.Clip(names[Mathf.Min(sound, names.Length - 1)]), 0.7f, pitch);
         }
 
         /// <summary>
@@ -1074,7 +1070,7 @@ namespace EvilSealMF
             AddMadness(1.5f);
             if (Act != SealAct.Transform && !isEnemyDead)
             {
-                float pitch = ((hostStage >= 3) ? UnityEngine.Random.Range(0.6f, 1.4f) : ((hostStage == 2) ? UnityEngine.Random.Range(0.85f, 1.2f) : UnityEngine.Random.Range(0.97f, 1.08f)));
+                float pitch = hostStage >= 3 ? UnityEngine.Random.Range(0.6f, 1.4f) : hostStage == 2 ? UnityEngine.Random.Range(0.85f, 1.2f) : UnityEngine.Random.Range(0.97f, 1.08f);
                 SetAct(SealAct.Talk, 2.3f, player, RandomReply(), pitch);
             }
         }
@@ -1295,10 +1291,10 @@ namespace EvilSealMF
             base.OnCollideWithPlayer(other);
             // The 1 s cooldown counts on this peer, in Update, even while dead. Players inside the
             // ship room are never hurt.
-            if (!isEnemyDead && Act == SealAct.Chase && Stage >= 4 && !(timeSinceHittingLocalPlayer < 1f) && !(stunNormalizedTimer > 0f))
+            if (!isEnemyDead && Act == SealAct.Chase && Stage >= 4 && timeSinceHittingLocalPlayer >= 1f && stunNormalizedTimer <= 0f)
             {
                 PlayerControllerB player = MeetsStandardPlayerCollisionConditions(other);
-                if (!(player == null) && !player.isInHangarShipRoom)
+                if (player != null && !player.isInHangarShipRoom)
                 {
                     timeSinceHittingLocalPlayer = 0f;
                     player.DamagePlayer(syncedDamage, hasDamageSFX: true, callRPC: true, CauseOfDeath.Mauling);
@@ -1316,13 +1312,13 @@ namespace EvilSealMF
             // HP is lowered on every peer that runs this. Only the owner kills, and only a server
             // that owns the seal adds madness.
             enemyHP -= force;
-            if (base.IsOwner)
+            if (IsOwner)
             {
                 if (enemyHP <= 0)
                 {
                     KillEnemyOnOwnerClient();
                 }
-                else if (base.IsServer)
+                else if (IsServer)
                 {
                     AddMadness(12f);
                 }
@@ -1345,7 +1341,7 @@ namespace EvilSealMF
             {
                 talkTrigger.interactable = false;
             }
-            if (base.IsServer && currentSearch != null && currentSearch.inProgress)
+            if (IsServer && currentSearch != null && currentSearch.inProgress)
             {
                 StopSearch(currentSearch);
             }
