@@ -416,10 +416,10 @@ namespace EvilSealMF
                 nextDecision = Mathf.Max(nextDecision, Time.time + 2f);
                 return;
             }
-            float time = Time.time - ActStart;
+            float elapsed = Time.time - ActStart;
             // A duration of 0 means open-ended. Roam, Chase and GoToCorpse end only through their
             // own checks.
-            bool timedOut = ActDuration > 0f && time >= ActDuration;
+            bool timedOut = ActDuration > 0f && elapsed >= ActDuration;
             SealAct act = Act;
             if (act == SealAct.Roam)
             {
@@ -900,7 +900,7 @@ namespace EvilSealMF
             }
             // Only these acts move the agent themselves. Every other act stops in place and turns
             // to face its player.
-            bool agency = act == SealAct.Roam || act == SealAct.Follow || act == SealAct.FakeCharge || act == SealAct.PrankChase || act == SealAct.Chase || act == SealAct.GoToCorpse;
+            bool movesAgent = act == SealAct.Roam || act == SealAct.Follow || act == SealAct.FakeCharge || act == SealAct.PrankChase || act == SealAct.Chase || act == SealAct.GoToCorpse;
             if (act != SealAct.Roam && currentSearch != null && currentSearch.inProgress)
             {
                 StopSearch(currentSearch);
@@ -908,7 +908,7 @@ namespace EvilSealMF
             // Follow stops 2.6 m short of the player. Every other act must reset this to 0 or it
             // would carry over.
             agent.stoppingDistance = act == SealAct.Follow ? 2.6f : 0f;
-            if (!agency)
+            if (!movesAgent)
             {
                 movingTowardsTargetPlayer = false;
                 moveTowardsDestination = false;
