@@ -45,7 +45,7 @@ namespace EvilSealMF.Tests
             EvilSealAI seal = SealBesidePlayer0();
             Game.Execute("talk 0");
             Assert.Equal(SealAct.Talk, seal.Act);
-            Assert.True(seal.ActVariant < SealAssets.Phrases.Length || (seal.ActVariant >= 100 && seal.ActVariant <= 102));
+            Assert.True(seal.ActVariant < SealAssets.Phrases.Length || (seal.ActVariant >= EvilSealAI.TalkSilence && seal.ActVariant <= EvilSealAI.TalkWeird));
 
             Object.Destroy(seal.gameObject);
             Cfg.StartingMadness.Value = 80f;

@@ -44,9 +44,8 @@ namespace UnityEngine
                 if (behaviour.started) Send(behaviour, "LateUpdate");
         }
 
-        private static IEnumerable<T> Live<T>() =>
-            AllObjects().Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>()
-                .Where(c => !(c is Behaviour b) || b.enabled);
+        private static IEnumerable<T> Live<T>() where T : Component =>
+            Object.FindObjectsOfType<T>().Where(c => !(c is Behaviour b) || b.enabled);
 
         private static void Send(Component target, string message, params object[] args)
         {
